@@ -2,6 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using IXVEVO.CSI.Contracts;
 using IXVEVO.CSI.Contracts.Messages;
@@ -9,7 +11,6 @@ using IXVEVO.CSI.InstanceUpdateExtension.Interfaces;
 using NLog;
 using Caliburn.Micro;
 using IXVEVO.CSI.Localization;
-using Caliburn.Micro.Recipes.Filters.Framework;
 using IXVEVO.CSI.InstanceUpdateCore;
 using IXVEVO.CSI.InstanceUpdateExtension.Messages;
 using IXVEVO.CSI.InstanceUpdateExtension.Resources.Languages;
@@ -32,7 +33,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
 
         #region Extension Lifecycle Events
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
             Log.Info("Activating InstanceUpdate Extension");
             m_eventAggregator.Subscribe(this);
@@ -280,7 +281,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
                 CurrentActivityData = activityData
             };
 
-            m_eventAggregator.Publish(extensionActivityMessage);
+            m_eventAggregator.PublishOnCurrentThreadAsync(extensionActivityMessage);
 
             IsCheckingForUpdates = false;
             IsCurrentViewEnabled = false;
@@ -316,12 +317,12 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             if (isFatalFailure)
             {
                 var extensionActivityMessage = new ExtensionActivityMessage { CurrentExtensionActivity = ExtensionActivity.FatalFailure };
-                m_eventAggregator.Publish(extensionActivityMessage);
+                m_eventAggregator.PublishOnCurrentThreadAsync(extensionActivityMessage);
             }
             else
             {
                 var extensionActivityMessage = new ExtensionActivityMessage { CurrentExtensionActivity = ExtensionActivity.Failure };
-                m_eventAggregator.Publish(extensionActivityMessage);
+                m_eventAggregator.PublishOnCurrentThreadAsync(extensionActivityMessage);
                 
             }
         }
@@ -359,13 +360,13 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             Log.Info("ExitSuccessful");
             UnSubscribeToEventsOnCancel();
             var msg = new ExtensionStateMessage { CurrentState = State.CloseApplication };
-            m_eventAggregator.Publish(msg);
+            m_eventAggregator.PublishOnCurrentThreadAsync(msg);
         }
         #endregion
 
         #region Accessorss / Getters / Setters / Properties
 
-        public ObservableCollection<IExtensionScreen> Screens { get; set; }
+        public IObservableCollection<IExtensionScreen> Screens { get; set; }
 
         /// <summary>
         /// A null value is ignored, so a failed lookup by DisplayName never clears the view. Each
@@ -381,8 +382,8 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             {
                 if (value == null) return;
                 m_currentView = value;
-                ActivateItem(value);
-                m_currentView.Activate();
+                ActivateItemAsync(value);
+                m_currentView.ActivateAsync();
                 NotifyOfPropertyChange(() => CurrentView);
             }
         }
@@ -398,8 +399,8 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             {
                 if (value == null) return;
                 m_overlayView = value;
-                ActivateItem(value);
-                m_overlayView.Activate();
+                ActivateItemAsync(value);
+                m_overlayView.ActivateAsync();
                 NotifyOfPropertyChange(() => OverlayView);
             }
         }
@@ -443,7 +444,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
                     };
                 }
                 
-                m_eventAggregator.Publish(msg);
+                m_eventAggregator.PublishOnCurrentThreadAsync(msg);
             }
         }
 
@@ -463,7 +464,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
 
                 var extensionActivityMessage = new ExtensionActivityMessage { CurrentExtensionActivity = ExtensionActivity.UpdateProgress, CurrentActivityData = activityData };
 
-                m_eventAggregator.Publish(extensionActivityMessage);
+                m_eventAggregator.PublishOnCurrentThreadAsync(extensionActivityMessage);
             }
         }
 
@@ -539,12 +540,12 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
 
         private bool m_subscribedToEvents;
 
-        private static readonly Logger Log = LogManager.GetLogger("InstanceUpdate.InstanceUpdateExtensionViewModel");
+        private static readonly Logger Log = NLog.LogManager.GetLogger("InstanceUpdate.InstanceUpdateExtensionViewModel");
         #endregion
 
         #region Event Handler Methods
 
-        public void Handle(ExtensionActivityMessage message)
+        public async Task HandleAsync(ExtensionActivityMessage message, CancellationToken cancellationToken)
         {
             if (message == null)
             {

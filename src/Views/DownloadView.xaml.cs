@@ -10,6 +10,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// <summary>
         /// Each Cancel button's x:Name is the view-model action it triggers.
         /// </summary>
-        public DownloadView() { }
+        public DownloadView() { InitializeComponent(); }
     }
 }

@@ -10,6 +10,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// <summary>
         /// The Retry, Cancel and Continue button names map to view-model actions by convention.
         /// </summary>
-        public FailureOverlayView() { }
+        public FailureOverlayView() { InitializeComponent(); }
     }
 }

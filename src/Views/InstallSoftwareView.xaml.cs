@@ -10,6 +10,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// <summary>
         /// The CancelInstallLaunch button name binds to the view-model action of that name.
         /// </summary>
-        public InstallSoftwareView() { }
+        public InstallSoftwareView() { InitializeComponent(); }
     }
 }

@@ -11,6 +11,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// The Grid stacks OverlayView after CurrentView, so any overlay is drawn on top of the
         /// current screen.
         /// </summary>
-        public InstanceUpdateExtensionView() { }
+        public InstanceUpdateExtensionView() { InitializeComponent(); }
     }
 }

@@ -10,6 +10,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// <summary>
         /// The OK button's x:Name is what Caliburn.Micro binds to an action by convention.
         /// </summary>
-        public NoUpdateAvailableOverlayView() { }
+        public NoUpdateAvailableOverlayView() { InitializeComponent(); }
     }
 }

@@ -10,6 +10,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// <summary>
         /// The UserAgree and UserDisagree names are bound to consent actions by convention.
         /// </summary>
-        public PrivacyPromptOverlayView() { }
+        public PrivacyPromptOverlayView() { InitializeComponent(); }
     }
 }

@@ -11,6 +11,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Views
         /// The UserAgree and UserDisagree button names are bound to view-model actions by
         /// Caliburn.Micro convention.
         /// </summary>
-        public UpdateAvailableOverlayView() { }
+        public UpdateAvailableOverlayView() { InitializeComponent(); }
     }
 }
