@@ -110,6 +110,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
 
                 TabRun.Until(() => run.Recorded("downloads/setup.sh") == TabRun.InstallerArgs);
                 Assert.Equal(100, run.Published<ExtensionActivityMessage>().Last(m => m.CurrentExtensionActivity == ExtensionActivity.UpdateProgress).CurrentActivityData.Progress);
+                Assert.Equal(100, run.Screen<DownloadViewModel>().Progress);
                 Assert.Null(run.Recorded("install.sh"));
             }
         }
@@ -126,6 +127,22 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
                 run.Screen<UpdateAvailableOverlayViewModel>().UserDisagree();
 
                 TabRun.Until(() => run.Recorded("install.sh") == TabRun.InstallerArgs);
+            }
+        }
+
+        [Fact]
+        public void J08_APackageAlreadyDownloadedIsInstalledWithoutTheUpdateOverlay()
+        {
+            using (var run = new TabRun())
+            {
+                var size = new FileInfo(run.Write("downloads/setup.sh", TabRun.Script)).Length;
+                run.WebCatalog("1.1.0", "web/setup.sh", size);
+
+                run.Screen<PrivacyPromptOverlayViewModel>().UserAgree();
+
+                TabRun.Until(() => run.Recorded("downloads/setup.sh") == TabRun.InstallerArgs);
+                Assert.DoesNotContain(ExtensionActivity.UpdateInfo, run.Activities());
+                Assert.NotEqual("UpdateAvailableOverlayViewModel", run.Tab.OverlayView.DisplayName);
             }
         }
 

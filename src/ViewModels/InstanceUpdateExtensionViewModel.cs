@@ -99,12 +99,12 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             
             Log.Info("CheckForUpdates");
 
-            // Initialize, and check if any updates are available
-            m_catalogManager.Initialize((false));
-
             // This flag must be true before a local-catalog result arrives, otherwise that result
             // starts an install instead of showing "up to date".
             IsCheckingForUpdates = true;
+
+            // Initialize, and check if any updates are available
+            m_catalogManager.Initialize((false));
             CurrentView = Items.FirstOrDefault(s => s.DisplayName.Equals("DownloadViewModel"));
         }
 
@@ -657,7 +657,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
         {
             Log.Trace("DownloadPackageCancelCompleteEvent");
             
-            Log.Info("----> InitializeCancelCompleteEvent");
+            Log.Info("----> DownloadPackageCancelCompleteEvent");
 
             // Pausing here holds the busy state for two seconds, so the busy indicator stays up
             // long enough to be seen. This blocks whichever thread raised the event.
@@ -736,11 +736,12 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
                     // 1048576 is the number of bytes in a MiB, and the result is rounded to two
                     // decimals. For example, 5242880 bytes gives 5.0 and 1500000 bytes gives 1.43.
                     size = Math.Round((double)args.Value.PackageSize / 1048576.0, 2);
+                    UpdateFound(version, size);
                 }
                 else
                 {
                     // A null package size marks a package that is already local. The download
-                    // starts at once, and the -1.0 size is still passed to UpdateFound below.
+                    // starts at once, without the update-available overlay.
                     Log.Info("Local update package found so we'll use it");
                     size = -1.0;
                     // Skip the information screen and version displayed
@@ -748,11 +749,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
                     IsCurrentViewEnabled = true;
                     StartDownload();
                 }
-                
-                // This runs for both branches above. In the local-package case, the
-                // update-available overlay is published even though the download has already
-                // started.
-                UpdateFound(version, size);
             }
             else if (args.Value2 == CatalogType.LocalCatalog)
             {
