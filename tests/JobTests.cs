@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Caliburn.Micro;
 using IXVEVO.CSI.InstanceUpdateExtension.Messages;
@@ -264,6 +266,22 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
                 run.Host.EventAggregator.PublishOnCurrentThreadAsync(new ExtensionActivityMessage { CurrentExtensionActivity = ExtensionActivity.ExitSuccessful });
 
                 Assert.Equal("CloseApplication", run.States());
+            }
+        }
+
+        [Fact]
+        public void J16_EachViewLoadsItsXamlAndNamesActionsAndPropertiesOfItsViewModel()
+        {
+            var views = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "src", "Views");
+            foreach (var xaml in Directory.GetFiles(views, "*.xaml"))
+            {
+                var text = File.ReadAllText(xaml);
+                var viewModel = typeof(DownloadViewModel).Assembly.GetType(typeof(DownloadViewModel).Namespace + "." + Path.GetFileNameWithoutExtension(xaml) + "Model");
+                Assert.Contains("InitializeComponent();", File.ReadAllText(xaml + ".cs"));
+                foreach (Match button in Regex.Matches(text, "<Button x:Name=\"(\\w+)\""))
+                    Assert.NotNull(viewModel.GetMethod(button.Groups[1].Value, Type.EmptyTypes));
+                foreach (Match binding in Regex.Matches(text, "\\{Binding (\\w+)"))
+                    Assert.NotNull(viewModel.GetProperty(binding.Groups[1].Value));
             }
         }
     }
