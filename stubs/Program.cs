@@ -65,6 +65,8 @@ namespace IXVEVO.CSI.Shell
 
         private void ShowWindow()
         {
+            if (Property(m_host.Tab, "CurrentView") == null)
+                return;
             var line = string.Format("[window] screen {0} ({1}), overlay {2} ({3}), buttons: {4}",
                 Property(m_host.Tab, "CurrentView")?.GetType().Name,
                 (bool)Property(m_host.Tab, "IsCurrentViewEnabled") ? "enabled" : "disabled",
