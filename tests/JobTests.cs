@@ -186,17 +186,21 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J11_RetryAfterACancelChecksAgain()
+        public void J11_RetryAfterEachCancelChecksAgainOnce()
         {
-            using (var run = new TabRun(TabRun.ServeSlowly("<Catalog Version=\"1.1.0\" Package=\"setup.sh\" Size=\"1\" />", 2, 1500, 2)))
+            using (var run = new TabRun(TabRun.ServeSlowly("<Catalog Version=\"1.1.0\" Package=\"setup.sh\" Size=\"1\" />", 2, 1500, 3)))
             {
                 run.Screen<PrivacyPromptOverlayViewModel>().UserAgree();
-                run.Screen<DownloadViewModel>().CancelUpdateCheck();
-                TabRun.Until(() => run.Shown == "FailureOverlayViewModel");
+                for (var cancel = 0; cancel < 2; cancel++)
+                {
+                    run.Screen<DownloadViewModel>().CancelUpdateCheck();
+                    TabRun.Until(() => run.Shown == "FailureOverlayViewModel");
 
-                run.Screen<FailureOverlayViewModel>().Retry();
+                    run.Screen<FailureOverlayViewModel>().Retry();
+                }
 
                 TabRun.Until(() => run.Shown == "UpdateAvailableOverlayViewModel");
+                Assert.Equal("ExtensionBusy ExtensionIdle ExtensionBusy ExtensionIdle", run.States());
             }
         }
 

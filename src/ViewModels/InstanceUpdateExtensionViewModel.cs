@@ -167,12 +167,16 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
 
         /// <summary>
         /// This always adds handlers and has no duplicate guard of its own. Handle checks
-        /// m_subscribedToEvents before calling it, but OnViewLoaded does not.
+        /// m_subscribedToEvents before calling it, but OnViewLoaded does not. The two
+        /// cancel-complete handlers stay attached after a cancel, so they are detached first and
+        /// never run twice.
         /// </summary>
         private void SubscribeToEvents()
         {
             Log.Info("SubscribeToEvents");
 
+            m_catalogManager.DownloadPackageCancelCompleteEvent -=
+                DownloadPackageCancelCompleteEvent;
             m_catalogManager.DownloadPackageCancelCompleteEvent +=
                 DownloadPackageCancelCompleteEvent;
 
@@ -185,6 +189,8 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             m_catalogManager.DownloadPackageStatusEvent +=
                 DownloadPackageStatusEvent;
 
+            m_catalogManager.InitializeCancelCompleteEvent -=
+                InitializeCancelCompleteEvent;
             m_catalogManager.InitializeCancelCompleteEvent +=
                 InitializeCancelCompleteEvent;
 
