@@ -370,7 +370,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
         }
         #endregion
 
-        #region Accessorss / Getters / Setters / Properties
+        #region Accessors / Getters / Setters / Properties
 
         public IObservableCollection<IExtensionScreen> Screens { get; set; }
 
@@ -533,13 +533,13 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
         private IExtensionScreen m_currentView;
         private IExtensionScreen m_overlayView;
 
-        private ExtensionActivityMessage m_extensionExtensionActivityMessage;
+        private ExtensionActivityMessage m_extensionActivityMessage;
 
         private bool m_isBusy;
         private bool m_isCurrentViewEnabled;
         private bool m_isOverlayViewVisible;
 
-        private System.Timers.Timer aTimer;
+        private System.Timers.Timer m_timer;
         private int m_tickerCount;
         private int m_ticks;
         private int m_progress;
@@ -826,16 +826,16 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
         #region Timer 
 
         /// <summary>
-        /// This replaces aTimer on every call. m_tickerCount is only reset when a run finishes, so
+        /// This replaces m_timer on every call. m_tickerCount is only reset when a run finishes, so
         /// it carries over between runs.
         /// </summary>
         private void Timer(double tickTime, int tickCount)
         {
             m_ticks = tickCount;
-            aTimer = new System.Timers.Timer();
-            aTimer.Elapsed += TimerEventHandler;
-            aTimer.Interval = tickTime;
-            aTimer.Enabled = true;
+            m_timer = new System.Timers.Timer();
+            m_timer.Elapsed += TimerEventHandler;
+            m_timer.Interval = tickTime;
+            m_timer.Enabled = true;
         }
 
         /// <summary>
@@ -855,7 +855,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             {
                 // The counters are reset before exiting, so a later Timer call starts counting
                 // from zero.
-                aTimer.Stop();
+                m_timer.Stop();
                 m_tickerCount = 0;
                 m_ticks = 0;
 
