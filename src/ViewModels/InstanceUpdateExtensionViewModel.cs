@@ -104,7 +104,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
             IsCheckingForUpdates = true;
 
             // Initialize, and check if any updates are available
-            m_catalogManager.Initialize((false));
+            m_catalogManager.Initialize(false);
             CurrentView = Items.FirstOrDefault(s => s.DisplayName.Equals("DownloadViewModel"));
         }
 
@@ -116,7 +116,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
 
             // Initialize(true) leads, via the local-catalog branch of InitializeCompleteEvent, to
             // InstallSoftware, because IsCheckingForUpdates is not set on this path.
-            m_catalogManager.Initialize((true));
+            m_catalogManager.Initialize(true);
         }
 
         private void StartDownload()
@@ -735,13 +735,12 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
 
             if (args.Value2 == CatalogType.WebCatalog)
             {
-                double size;
                 var version = args.Value.Version;
                 if (args.Value.PackageSize != null)
                 {
                     // 1048576 is the number of bytes in a MiB, and the result is rounded to two
                     // decimals. For example, 5242880 bytes gives 5.0 and 1500000 bytes gives 1.43.
-                    size = Math.Round((double)args.Value.PackageSize / 1048576.0, 2);
+                    var size = Math.Round((double)args.Value.PackageSize / 1048576.0, 2);
                     UpdateFound(version, size);
                 }
                 else
@@ -749,7 +748,6 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.ViewModels
                     // A null package size marks a package that is already local. The download
                     // starts at once, without the update-available overlay.
                     Log.Info("Local update package found so we'll use it");
-                    size = -1.0;
                     // Skip the information screen and version displayed
                     IsOverlayViewVisible = false;
                     IsCurrentViewEnabled = true;
