@@ -13,11 +13,11 @@ using Xunit;
 
 namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
 {
-    /// <summary>The jobs of ../shared/JOBS.md, pressing the buttons of the screens that are shown.</summary>
-    public class JobTests
+    /// <summary>What the tab does for its user, pressing the buttons of the screens that are shown.</summary>
+    public class InstanceUpdateExtensionTests
     {
         [Fact]
-        public void J01_StartShowsThePrivacyPromptOverTheDisabledDownloadScreen()
+        public void StartShowsThePrivacyPromptOverTheDisabledDownloadScreen()
         {
             using (var run = new TabRun())
             {
@@ -31,7 +31,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J02_DecliningTheCheckInstallsTheLocalInstaller()
+        public void DecliningTheCheckInstallsTheLocalInstaller()
         {
             using (var run = new TabRun())
             {
@@ -44,7 +44,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J03_ANewerWebCatalogOffersTheUpdateWithItsSizeInMiB()
+        public void ANewerWebCatalogOffersTheUpdateWithItsSizeInMiB()
         {
             using (var run = new TabRun())
             {
@@ -60,7 +60,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J04_UpToDateThenOkInstallsTheLocalInstaller()
+        public void UpToDateThenOkInstallsTheLocalInstaller()
         {
             using (var run = new TabRun())
             {
@@ -75,7 +75,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J05_AFailedCheckShowsTheFailureOverlay()
+        public void AFailedCheckShowsTheFailureOverlay()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -99,7 +99,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J06_AcceptingTheUpdateDownloadsAndInstallsThePackage()
+        public void AcceptingTheUpdateDownloadsAndInstallsThePackage()
         {
             using (var run = new TabRun())
             {
@@ -118,7 +118,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J07_DecliningTheDownloadInstallsTheLocalInstaller()
+        public void DecliningTheDownloadInstallsTheLocalInstaller()
         {
             using (var run = new TabRun())
             {
@@ -133,7 +133,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J08_APackageAlreadyDownloadedIsInstalledWithoutTheUpdateOverlay()
+        public void APackageAlreadyDownloadedIsInstalledWithoutTheUpdateOverlay()
         {
             using (var run = new TabRun())
             {
@@ -149,7 +149,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J09_CancellingTheCheckShowsTheFailureOverlay()
+        public void CancellingTheCheckShowsTheFailureOverlay()
         {
             using (var run = new TabRun(TabRun.ServeSlowly("<Catalog Version=\"1.1.0\" Package=\"setup.sh\" Size=\"1\" />", 2, 3000)))
             {
@@ -165,7 +165,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J10_CancellingTheDownloadShowsTheFailureOverlay()
+        public void CancellingTheDownloadShowsTheFailureOverlay()
         {
             using (var run = new TabRun())
             {
@@ -186,7 +186,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J11_RetryAfterEachCancelChecksAgainOnce()
+        public void RetryAfterEachCancelChecksAgainOnce()
         {
             using (var run = new TabRun(TabRun.ServeSlowly("<Catalog Version=\"1.1.0\" Package=\"setup.sh\" Size=\"1\" />", 2, 1500, 3)))
             {
@@ -205,7 +205,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J11_AfterAFailureCancelClosesAndContinueInstalls()
+        public void AfterAFailureCancelClosesAndContinueInstalls()
         {
             using (var run = new TabRun())
             {
@@ -221,7 +221,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J12_CancellingTheInstallClosesTheApplication()
+        public void CancellingTheInstallClosesTheApplication()
         {
             using (var run = new TabRun())
             {
@@ -234,7 +234,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J13_AnInstallerThatCannotStartIsAFatalFailure()
+        public void AnInstallerThatCannotStartIsAFatalFailure()
         {
             using (var run = new TabRun())
             {
@@ -248,7 +248,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J14_PromptForApprovalShowsTheOverlayAgain()
+        public void PromptForApprovalShowsTheOverlayAgain()
         {
             using (var run = new TabRun())
             {
@@ -263,7 +263,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J15_ExitClosesTheApplication()
+        public void ExitClosesTheApplication()
         {
             using (var run = new TabRun())
             {
@@ -274,7 +274,7 @@ namespace IXVEVO.CSI.InstanceUpdateExtension.Tests
         }
 
         [Fact]
-        public void J16_EachViewLoadsItsXamlAndNamesActionsAndPropertiesOfItsViewModel()
+        public void EachViewLoadsItsXamlAndNamesActionsAndPropertiesOfItsViewModel()
         {
             var views = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "src", "Views");
             foreach (var xaml in Directory.GetFiles(views, "*.xaml"))
